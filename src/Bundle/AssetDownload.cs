@@ -9,6 +9,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
+using ZipTool;
 
 
 namespace Bundle

@@ -132,6 +132,14 @@ namespace Bundle
                 mDownLoadProgressDelegate(MsgType, des, progress, param);
         }
 
+        /// <summary>
+        /// 两个按钮的提示：确定与取消的回调一起作为参数传给界面
+        /// </summary>
+        public void UpdateProgress(UpdateAssetMsgType MsgType, string des, float progress, VoidActionCallBack sureCall, VoidActionCallBack cancelCall)
+        {
+            UpdateProgress(MsgType, des, progress, new VoidActionCallBack[] { sureCall, cancelCall });
+        }
+
 
 
     }

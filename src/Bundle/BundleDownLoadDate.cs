@@ -13,7 +13,7 @@ namespace Bundle
 
         private string mUrl;
 
-        public BundleDownLoadDate(string url, DownLoadBytesFileCallBack finishCallBack, DownLoadBundleFileProgressCallBack progress)
+        public BundleDownLoadDate(string url, DownLoadBytesFileCallBack finishCallBack, DownLoadBundleFileProgressCallBack progress = null)
         {
             mUrl = url;
             mFinishCallBack = finishCallBack;

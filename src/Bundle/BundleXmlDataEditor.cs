@@ -53,7 +53,7 @@ namespace Bundle
             }
             xmlDoc.Save(path);
         }
-        public static void SaveDataGroupToXml(List<BundleDataConfig> datagroup, string path, SaveBundleVersionFileProgressCallBack Callback)
+        public static void SaveDataGroupToXml(List<BundleDataConfig> datagroup, string path, SaveBundleVersionFileProgressCallBack Callback = null)
         {
             CreateXMLFile(path);
 

@@ -50,10 +50,4 @@ public class BundleNameSwithData
     public string BundleName;
 }
 
-public class AssetUrlData
-{
-    public string Url;
-    public string Tips;
-}
-
 }
