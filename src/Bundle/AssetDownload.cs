@@ -75,7 +75,6 @@ namespace Bundle
             else
             {
                 BeginNextLoadFile();
-                MaxLoadCount = mWaitDownList.Count;
             }
         }
 
