@@ -206,6 +206,8 @@ namespace Bundle
         /// </summary>
         public void ReleaseAllAssetBundle()
         {
+            RemoveBundleKeys.AddRange(AllBundleDataDic.Keys);
+            ReleaseRemoveBundleKeys();
         }
 
         /// <summary>
@@ -226,8 +228,16 @@ namespace Bundle
                     RemoveBundleKeys.Add(item.Key);
                 }
             }
-            // Keys are gathered first and removed here, because a Dictionary cannot be changed
+            // Keys are gathered first and removed afterwards, because a Dictionary cannot be changed
             // while it is being enumerated.
+            ReleaseRemoveBundleKeys();
+        }
+
+        /// <summary>
+        /// 释放RemoveBundleKeys里的包
+        /// </summary>
+        private void ReleaseRemoveBundleKeys()
+        {
             if (RemoveBundleKeys.Count > 0)
             {
                 for (int i = 0; i < RemoveBundleKeys.Count; i++)
@@ -246,7 +256,11 @@ namespace Bundle
 
         public void ReleaseAssetBundle(string key)
         {
-
+            if (AllBundleDataDic.ContainsKey(key))
+            {
+                RemoveBundleKeys.Add(key);
+                ReleaseRemoveBundleKeys();
+            }
         }
     }
 }
