@@ -69,8 +69,9 @@ public static class TestData
     }
 
     /// <summary>
-    /// Writes the bundles (key, bundle bytes) LZMA-packed at their RelativePath, the version list and
-    /// VersionMd5File.txt into folder, and returns the list.
+    /// Writes the bundles (key, bundle bytes) LZMA-packed at their RelativePath (the first with an end
+    /// marker, the rest with their size), the version list and VersionMd5File.txt into folder, and
+    /// returns the list.
     /// </summary>
     public static List<BundleDataConfig> Publish(string folder, string md5, params object[] keyAndBundle)
     {

@@ -67,11 +67,8 @@ public class UpdateTests
         BundleCommon.LoadGameResData().OutServerUrl = new List<string> { "file://" + Server };
         byte[] common = TestData.Bundle("Common.txt", "common v1");
         TestData.Publish(TestData.Streaming, "local", "assets/ui/login", TestData.Bundle("LoginPanel.prefab", "login v1"), "assets/ui/common", common, "assets/ui/old", TestData.Bundle("Old.txt", "old"));
-        List<BundleDataConfig> remote = TestData.Publish(Remote, "remote", "assets/ui/login", TestData.Bundle("LoginPanel.prefab", "login v2"), "assets/ui/new", TestData.Bundle("New.txt", "new"));
-        remote.Add(new BundleDataConfig { mDataName = "_assets_ui_common.package", RelativePath = "/assets/ui/common_compress", mMD5 = Md5Help.Md5Buffer(common), mFileSize = common.Length });
-        string xml = Path.Combine(TestData.Root, "remote.xml");
-        BundleXmlDataEditor.SaveDataGroupToXml(remote, xml);
-        TestData.WriteLzma(Path.Combine(Remote, "VersionConfig.Cfg_Compress"), File.ReadAllBytes(xml), false);
+        List<BundleDataConfig> remote = TestData.Publish(Remote, "remote", "assets/ui/login", TestData.Bundle("LoginPanel.prefab", "login v2"), "assets/ui/new", TestData.Bundle("New.txt", "new"), "assets/ui/common", common);
+        File.Delete(Remote + "/assets/ui/common_compress");
         File.WriteAllText(Path.Combine(Remote, "NewVersionFile.txt"), "{\"Url\":\"\",\"Tips\":\"\"}");
         screen = new UpdateScreen().Run();
         return remote;

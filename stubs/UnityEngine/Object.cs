@@ -25,11 +25,8 @@ namespace UnityEngine
 
     public class GameObject : Object
     {
-        public string name;
-
         public GameObject(string name)
         {
-            this.name = name;
         }
 
         //与引擎一样，添加组件时调用其Awake
