@@ -38,7 +38,9 @@ namespace Bundle
                     yield return null;
                 }
 
-                yield return www;
+                //超时后不再等待，按下载失败处理
+                if (www.isDone)
+                    yield return www;
 
                 bool isSucess = www.isDone && string.IsNullOrEmpty(www.error);
 
