@@ -24,8 +24,8 @@ namespace Bundle
         private BoolParamActionCallBack GetNewVersionUrlSuccessCallBack;
         private bool ReStartUpdateing;
         /// <summary>
-        /// The counter lives on the instance across recursive calls and is only reset when the
-        /// retry prompt is shown.
+        /// The counter lives on the instance across recursive calls and is reset when the retry
+        /// prompt is shown or a check succeeds.
         /// </summary>
         private int TryCounter = 0;
         //是否提示更新
@@ -63,6 +63,7 @@ namespace Bundle
                 }
                 else
                 {  //判断是否需要更新
+                    TryCounter = 0;
                     // JsonUtility fills only the fields named Url and Tips. A field that is absent
                     // from the text keeps its default empty string.
                     AssetUrlData mJsonData = JsonUtility.FromJson<AssetUrlData>(str);
