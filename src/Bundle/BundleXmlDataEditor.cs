@@ -41,6 +41,9 @@ namespace Bundle
             for (int i = 0; i < bundleGroup.Count; i++)
             {
                 string nodeName = StringDataPathConvert(bundleGroup[i], true);
+                // A name containing '#' becomes empty and is skipped, as on save.
+                if (string.IsNullOrEmpty(nodeName))
+                    continue;
 
                 // The converted name is used as an XPath child step, so only a direct child of
                 // Root with exactly that tag is found.

@@ -50,6 +50,9 @@ namespace Bundle
             for (int i = 0; i < bundleGroup.Count; i++)
             {
                 string nodeName = StringDataPathConvert(bundleGroup[i], true);
+                // A name containing '#' becomes empty and is skipped, as on save.
+                if (string.IsNullOrEmpty(nodeName))
+                    continue;
 
                 // The tag is looked up as an XPath step relative to Root, so only direct children
                 // with that exact tag are removed. A name that was never saved is simply ignored.
