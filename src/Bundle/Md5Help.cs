@@ -1,5 +1,5 @@
 /*
- * Computes MD5 digests and returns them as hexadecimal text. Md5Sum hashes the ASCII bytes of a
+ * Computes MD5 digests and returns them as hexadecimal text. Md5Sum hashes the UTF-8 bytes of a
  * string and gives lowercase hex, while Md5Buffer hashes a byte array and gives uppercase hex. The
  * two results for the same bytes therefore differ in letter case and only compare equal when case
  * is ignored.
@@ -22,9 +22,7 @@ namespace Bundle
         {
             System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create();
 
-            // ASCII encoding turns every non-ASCII character into '?', so strings that differ only
-            // in such characters hash the same.
-            byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(strToEncrypt);
+            byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(strToEncrypt);
 
             byte[] hash = md5.ComputeHash(inputBytes);
 
