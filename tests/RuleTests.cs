@@ -35,7 +35,7 @@ public class RuleTests
         string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         BundleXmlDataEditor.SaveDataGroupToXml(new List<BundleDataConfig> { Config("ui@2x[1]", "1"), Config("gone", "1"), Config("bad#name", "1") }, path);
         BundleXmlDataEditor.SaveDataGroupToXml(new List<BundleDataConfig> { Config("ui@2x[1]", "2") }, path);
-        BundleXmlDataEditor.RemoveDataGroupFromXml(new List<string> { "gone" }, path);
+        BundleXmlDataEditor.RemoveDataGroupFromXml(new List<string> { "bad#name", "gone" }, path);
 
         BundleDataConfig loaded = Assert.Single(BundleXmlDataEditor.LoadAllDataGroup(path));
         Assert.Equal("ui@2x[1]", loaded.mDataName);
@@ -56,7 +56,7 @@ public class RuleTests
             new BundleNameXMLData { ResName = "bad#name", BundleName = "assets/bad", newFileName = "bad" },
         }, path, null);
         BundleXmlNameEditor.SaveDataGroupToXml(new List<BundleNameXMLData> { new BundleNameXMLData { ResName = "a@b[1]", BundleName = "assets/new", newFileName = "new" } }, path, null);
-        BundleXmlNameEditor.RemoveDataGroupFromXml(new List<string> { "gone" }, path);
+        BundleXmlNameEditor.RemoveDataGroupFromXml(new List<string> { "bad#name", "gone" }, path);
 
         KeyValuePair<string, BundleNameXMLData> loaded = Assert.Single(BundleXmlNameEditor.LoadAllDataGroup(path));
         Assert.Equal("a@b[1]", loaded.Key);

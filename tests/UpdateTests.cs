@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Bundle;
 using UnityEngine;
 using Xunit;
@@ -23,6 +25,8 @@ public class UpdateTests
 
         public UpdateScreen Run()
         {
+            Compelete = false;
+            Messages.Clear();
             Mgr.SetDownLoadCallBack(OnProgress, delegate () { Compelete = true; });
             Mgr.BeginUpdate(new List<string> { BundleCommon.LoadGameResData().AppGameID.ToString() });
             return Frames();
@@ -114,13 +118,44 @@ public class UpdateTests
         File.WriteAllText(Path.Combine(Remote, "NewVersionFile.txt"), "{\"Url\":\"\",\"Tips\":\"\"}");
 
         //no remote: fails once every address was tried, the retry goes on once the files are there
-        string first = Path.Combine(TestData.Root, "first");
-        BundleCommon.LoadGameResData().OutServerUrl = new List<string> { "file://" + first, "file://" + Path.Combine(TestData.Root, "second") };
+        //(here on its last try, at the second address)
+        string second = Path.Combine(TestData.Root, "second");
+        BundleCommon.LoadGameResData().OutServerUrl = new List<string> { "file://" + Path.Combine(TestData.Root, "first"), "file://" + second };
         screen = new UpdateScreen().Run();
         Assert.Equal(new[] { UpdateAssetMsgType.DownLoadAssetFailed }, screen.Messages);
         Assert.Equal(BundleCommon.BundleConfigPath[1], screen.RemoteUrlAtFailure);
-        Directory.Move(Server, first);
+        Directory.Move(Server, second);
         ((VoidActionCallBack)screen.LastParam)();
         Assert.True(screen.Frames().Compelete);
+
+        //the same screen later, with no remote again, fails after the same tries
+        Directory.Move(second, Server);
+        screen.Run();
+        Assert.Equal(new[] { UpdateAssetMsgType.DownLoadAssetFailed }, screen.Messages);
+        Assert.Equal(BundleCommon.BundleConfigPath[1], screen.RemoteUrlAtFailure);
+    }
+
+    [Fact]
+    public void Download_FailsOnceTheTimeOutPasses()
+    {
+        TestData.Reset();
+        //a server that takes the connection and never answers
+        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        GameResDataBase data = BundleCommon.LoadGameResData();
+        float timeOut = data.DownLoadDataTimeOut;
+        data.DownLoadDataTimeOut = 0.5f;
+        try
+        {
+            bool? result = null;
+            new BundleDownLoadDate("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/x", (isSucess, bytes) => result = isSucess);
+            TestData.RunFrames(() => result != null);
+            Assert.False(result);
+        }
+        finally
+        {
+            data.DownLoadDataTimeOut = timeOut;
+            server.Stop();
+        }
     }
 }
