@@ -58,14 +58,14 @@ namespace Bundle
             //重新读取打包的数据信息
             this.mBundleNameDic = BundleXmlNameEditor.LoadAllDataGroup(UnityEngine.Application.persistentDataPath + "/BundlePathFile.cfg");
 
-            mBundleDateConfigDic.Clear();
+            mBundleDataConfigDic.Clear();
             //重新读取初始化的所有Bundle文件
             List<BundleDataConfig> listConfig = BundleXmlDataEditor.LoadAllDataGroup(BundleCommon.UserVersionPath);
             for (int i = 0; i < listConfig.Count; i++)
             {
 
                 BundleDataConfig config = listConfig[i];
-                mBundleDateConfigDic[config.mDataName] = config;
+                mBundleDataConfigDic[config.mDataName] = config;
             }
 
         }
@@ -155,14 +155,14 @@ namespace Bundle
         {
 
             UnityEngine.Object obj = null;
-            BundleDependsData BundleDate = null;
+            BundleDependsData bundleData = null;
 
             //解决动态UI文件所属的Bundlede问题
             pathOfAssetFile = LoadUIWithDynamicLoad(pathOfAssetFile);
 
-            BundleDate = mRuntimeData.GetBundleAsset(pathOfAssetFile, type);
+            bundleData = mRuntimeData.GetBundleAsset(pathOfAssetFile, type);
 
-            if (BundleDate == null)
+            if (bundleData == null)
                 return obj;
 
             if (type == "scene")
@@ -170,7 +170,7 @@ namespace Bundle
 
             string objName = name.ToLower();
 
-            obj = BundleDate.LoadBundleAsset(objName);
+            obj = bundleData.LoadBundleAsset(objName);
 
             return obj;
         }
@@ -189,7 +189,7 @@ namespace Bundle
 
             //编辑器下不需要进行data生成，保证编辑期间人员资源更新
             string key = "_" + res.Replace("/", "_") + ".package";
-            if (mBundleDateConfigDic.TryGetValue(key, out config))
+            if (mBundleDataConfigDic.TryGetValue(key, out config))
             {
                 reliRes = config.RelativePath.Replace("_compress", "").Substring(1);
             }
@@ -223,15 +223,15 @@ namespace Bundle
 
         //根据打包工具提供的文件列表/*查找对应的虚拟Bundle地址*/-----------------------------
         Dictionary<string, BundleNameXMLData> mBundleNameDic = new Dictionary<string, BundleNameXMLData>();
-        Dictionary<string, BundleDataConfig> mBundleDateConfigDic = new Dictionary<string, BundleDataConfig>();
+        Dictionary<string, BundleDataConfig> mBundleDataConfigDic = new Dictionary<string, BundleDataConfig>();
 
         /// <summary>
         /// 资源bundle加载调用，使用编辑器数据
         /// </summary>
-        private string GetBundleAssetPath(string orPath, ref string resName, bool actualRemote)
+        private string GetBundleAssetPath(string orPath, ref string resName, bool needRemoveLast)
         {
 
-            string remotePath = orPath;
+            string bundlePath = orPath;
 
             string bundleName = "assets_" + orPath.Replace(" ", "").ToLower().Replace("/", "_");
 
@@ -241,14 +241,14 @@ namespace Bundle
             if (mBundleNameDic.Count > 0 && mBundleNameDic.TryGetValue(bundleName, out data))
             {
                 resName = data.newFileName;
-                remotePath = data.BundleName;
+                bundlePath = data.BundleName;
             }
             else
             {
-                remotePath = GetVirtualBundlePath(orPath, actualRemote);
+                bundlePath = GetVirtualBundlePath(orPath, needRemoveLast);
             }
 
-            return remotePath.ToLower();
+            return bundlePath.ToLower();
         }
 
         /// <summary>
@@ -256,18 +256,18 @@ namespace Bundle
         /// </summary>
         /// <param name="res"></param>
         /// <returns></returns>
-        private string GetVirtualBundlePath(string res, bool actualRemote)
+        private string GetVirtualBundlePath(string res, bool needRemoveLast)
         {
-            string virtualAssetBundlePath1 = res.ToLower().Replace(" ", "");
+            string virtualAssetBundlePath = res.ToLower().Replace(" ", "");
 
             //去掉最后一级目录
-            if (actualRemote)
+            if (needRemoveLast)
             {
-                if (virtualAssetBundlePath1.LastIndexOf("/") > 0)
-                    virtualAssetBundlePath1 = virtualAssetBundlePath1.Remove(virtualAssetBundlePath1.LastIndexOf("/"));
+                if (virtualAssetBundlePath.LastIndexOf("/") > 0)
+                    virtualAssetBundlePath = virtualAssetBundlePath.Remove(virtualAssetBundlePath.LastIndexOf("/"));
             }
 
-            return "assets/" + virtualAssetBundlePath1;
+            return "assets/" + virtualAssetBundlePath;
         }
         //根据打包工具提供的列表/*查找对应的虚拟Bundle地址-----------------------------结束*/
 

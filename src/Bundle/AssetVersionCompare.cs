@@ -159,7 +159,7 @@ namespace Bundle
         /// <param name="finishCallBack"></param>
         private void DownLoadCompressSeverConfig(string url, string tipStr, GetCompressConfigCallBack finishCallBack)
         {
-            DownLoadBytesFileCallBack verssionCallBack = delegate (bool sucess, byte[] callbackbytes)
+            DownLoadBytesFileCallBack versionCallBack = delegate (bool sucess, byte[] callbackbytes)
              {
                  string decompressFilePath = Application.persistentDataPath + "/TempConfigData";
                  string compressFilePath = decompressFilePath + "_Compress";
@@ -179,7 +179,7 @@ namespace Bundle
                  finishCallBack(sucess, tempBytes);
              };
 
-            new BundleDownLoadDate(url, verssionCallBack,
+            new BundleDownLoadDate(url, versionCallBack,
                        delegate (float progress)
                        {
                            mUpdateMgr.UpdateProgress(UpdateAssetMsgType.DownLoadAsset, tipStr, progress);

@@ -29,13 +29,13 @@ namespace Bundle
                 for (int i = 0; i < remoteVersion.Count; i++)
                 {
                     BundleDataConfig remoteItem = remoteVersion[i];
-                    BundleDataConfig loacalItem;
-                    if (localDic.TryGetValue(remoteItem.mDataName, out loacalItem))//在本地目录找到了对应的md5文件名
+                    BundleDataConfig localItem;
+                    if (localDic.TryGetValue(remoteItem.mDataName, out localItem))//在本地目录找到了对应的md5文件名
                     {
-                        if (IsNewBundleData(remoteItem, loacalItem))
+                        if (IsNewBundleData(remoteItem, localItem))
                         {
                             newBundleData.Add(remoteItem);
-                            removeDataGroup.Add(loacalItem);
+                            removeDataGroup.Add(localItem);
                         }
                     }
                     else

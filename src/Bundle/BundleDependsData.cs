@@ -37,9 +37,9 @@ namespace Bundle
         }
 
         //设置资源包
-        public void SetAssetBundle(AssetBundle mAB , string platformType)
+        public void SetAssetBundle(AssetBundle assetBundle, string type)
         {
-            _assetbundle = mAB;
+            _assetbundle = assetBundle;
         }
 
         /// <summary>

@@ -74,14 +74,14 @@ namespace Bundle
         }
 
         //包名,带相对文件夹的小写包名
-        public BundleDependsData GetBundleAsset(string BundleName, string PlatformType)
+        public BundleDependsData GetBundleAsset(string BundleName, string type)
         {
             BundleDependsData bundle = null;
             // On a miss LoadBundleData returns null for names that are not in the manifest list or
             // that contain '#'. Only a non-null result gets its used time refreshed.
             if (!AllBundleDataDic.TryGetValue(BundleName, out bundle))
             {
-                bundle = LoadBundleData(BundleName, PlatformType);
+                bundle = LoadBundleData(BundleName, type);
             }
             if (bundle != null)
             {
@@ -98,11 +98,11 @@ namespace Bundle
         /// full list, which UpDateBundleUsedTime walks later. GetAllDependencies returns direct and
         /// indirect dependencies, so nested ones are loaded in the same pass.
         /// </summary>
-        private BundleDependsData LoadBundleData(string assetBundleKey, string platformType)
+        private BundleDependsData LoadBundleData(string assetBundleKey, string type)
         {
-            BundleDependsData depandBundle = null;
-            AllBundleDataDic.TryGetValue(assetBundleKey, out depandBundle);
-            if (depandBundle == null && AllBundleGroup.Contains(assetBundleKey) && !assetBundleKey.Contains("#"))
+            BundleDependsData bundleData = null;
+            AllBundleDataDic.TryGetValue(assetBundleKey, out bundleData);
+            if (bundleData == null && AllBundleGroup.Contains(assetBundleKey) && !assetBundleKey.Contains("#"))
             {
                 string[] depandAssets = MainBundleManifest.GetAllDependencies(assetBundleKey);
 
@@ -116,7 +116,7 @@ namespace Bundle
                     AssetBundle depandAb = LoadBundleAssetForFile(bundlePath);
 
                     BundleDependsData depandData = new BundleDependsData(assetKey);
-                    depandData.SetAssetBundle(depandAb, platformType);
+                    depandData.SetAssetBundle(depandAb, type);
 
                     AllBundleDataDic[assetKey] = depandData;
                 }
@@ -125,14 +125,14 @@ namespace Bundle
 
                 AssetBundle assetBundle = LoadBundleAssetForFile(assetBundlePath);
 
-                depandBundle = new BundleDependsData(assetBundlePath);
-                depandBundle.DependsAssetGroup = depandAssets;
-                depandBundle.SetAssetBundle(assetBundle, platformType);
+                bundleData = new BundleDependsData(assetBundlePath);
+                bundleData.DependsAssetGroup = depandAssets;
+                bundleData.SetAssetBundle(assetBundle, type);
 
-                AllBundleDataDic[assetBundleKey] = depandBundle;
+                AllBundleDataDic[assetBundleKey] = bundleData;
             }
 
-            return depandBundle;
+            return bundleData;
         }
 
 
@@ -183,7 +183,7 @@ namespace Bundle
             // The counter yields after every third actual load, so at most three bundles load per
             // frame: loads 1, 2 and 3, then yield and reset to 0. Keys already present, including
             // dependencies pulled in earlier in this loop, are skipped and do not count. The empty
-            // platform type has no effect because SetAssetBundle ignores it.
+            // type has no effect because SetAssetBundle ignores it.
             int loadBundleIndex = 0;
             for (int i = 0; i < AllBundleGroup.Count; i++)
             {

@@ -90,16 +90,16 @@ namespace Bundle
 
                     if (oldDataNode != null)
                     {
-                        XmlElement ele1 = (XmlElement)oldDataNode;
-                        ele1.SetAttribute("mDataName", xmldata.mDataName);
-                        ele1.SetAttribute("RelativePath", xmldata.RelativePath);
-                        ele1.SetAttribute("mMD5", xmldata.mMD5);
-                        ele1.SetAttribute("mFileSize", xmldata.mFileSize.ToString());
-                        ele1.SetAttribute("DependDataStr", xmldata.DependDataStr);
+                        XmlElement oldEle = (XmlElement)oldDataNode;
+                        oldEle.SetAttribute("mDataName", xmldata.mDataName);
+                        oldEle.SetAttribute("RelativePath", xmldata.RelativePath);
+                        oldEle.SetAttribute("mMD5", xmldata.mMD5);
+                        oldEle.SetAttribute("mFileSize", xmldata.mFileSize.ToString());
+                        oldEle.SetAttribute("DependDataStr", xmldata.DependDataStr);
 
                         // Appending a node that is already under Root moves it to the end. It is
                         // not duplicated.
-                        root.AppendChild(ele1);//添加一个节点
+                        root.AppendChild(oldEle);//添加一个节点
                     }
                     else
                     {
@@ -140,19 +140,19 @@ namespace Bundle
             {
                 // Every child of Root is cast to an element. A missing or non-numeric mFileSize
                 // attribute makes Int64.Parse throw, which ends the whole load.
-                XmlElement ele2 = (XmlElement)item;
+                XmlElement ele = (XmlElement)item;
 
                 BundleDataConfig configdata = new BundleDataConfig();
 
-                configdata.mDataName = StringDataPathConvert(ele2.GetAttribute("mDataName"), false);
+                configdata.mDataName = StringDataPathConvert(ele.GetAttribute("mDataName"), false);
 
-                configdata.DependDataStr = ele2.GetAttribute("DependDataStr");
+                configdata.DependDataStr = ele.GetAttribute("DependDataStr");
 
-                configdata.mFileSize = Int64.Parse(ele2.GetAttribute("mFileSize"));
+                configdata.mFileSize = Int64.Parse(ele.GetAttribute("mFileSize"));
 
-                configdata.mMD5 = ele2.GetAttribute("mMD5");
+                configdata.mMD5 = ele.GetAttribute("mMD5");
 
-                configdata.RelativePath = ele2.GetAttribute("RelativePath");
+                configdata.RelativePath = ele.GetAttribute("RelativePath");
 
                 configList.Add(configdata);
             }

@@ -99,13 +99,13 @@ namespace Bundle
 
                     if (oldDataNode != null)
                     {
-                        XmlElement ele1 = (XmlElement)oldDataNode;
-                        ele1.SetAttribute("mResName", xmldata.ResName);
-                        ele1.SetAttribute("BundleName", xmldata.BundleName);
-                        ele1.SetAttribute("NewFileName", xmldata.newFileName);
+                        XmlElement oldEle = (XmlElement)oldDataNode;
+                        oldEle.SetAttribute("mResName", xmldata.ResName);
+                        oldEle.SetAttribute("BundleName", xmldata.BundleName);
+                        oldEle.SetAttribute("NewFileName", xmldata.newFileName);
                         // Existing elements get their attributes overwritten and are moved to the
                         // end of Root rather than copied.
-                        root.AppendChild(ele1);//添加一个节点
+                        root.AppendChild(oldEle);//添加一个节点
                     }
                     else
                     {
@@ -141,12 +141,12 @@ namespace Bundle
 
             foreach (XmlNode item in nodes)
             {
-                XmlElement ele2 = (XmlElement)item;
+                XmlElement ele = (XmlElement)item;
 
                 BundleNameXMLData configdata = new BundleNameXMLData();
-                configdata.ResName = StringDataPathConvert(ele2.GetAttribute("mResName"), false);
-                configdata.BundleName = ele2.GetAttribute("BundleName");
-                configdata.newFileName = ele2.GetAttribute("NewFileName");
+                configdata.ResName = StringDataPathConvert(ele.GetAttribute("mResName"), false);
+                configdata.BundleName = ele.GetAttribute("BundleName");
+                configdata.newFileName = ele.GetAttribute("NewFileName");
 
                 // Using the indexer means that if two elements decode to the same resource name,
                 // the later one replaces the earlier without an error.

@@ -66,18 +66,18 @@ namespace Bundle
                     TryCounter = 0;
                     // JsonUtility fills only the fields named Url and Tips. A field that is absent
                     // from the text keeps its default empty string.
-                    AssetUrlData mJsonData = JsonUtility.FromJson<AssetUrlData>(str);
-                    if (string.IsNullOrEmpty(mJsonData.Url) == false)
+                    AssetUrlData jsonData = JsonUtility.FromJson<AssetUrlData>(str);
+                    if (string.IsNullOrEmpty(jsonData.Url) == false)
                     {
                         VoidActionCallBack exitDLg = delegate()
                         {
-                            Application.OpenURL(mJsonData.Url);
+                            Application.OpenURL(jsonData.Url);
                         };
                         VoidActionCallBack exitApp = delegate()
                         {
                             Application.Quit();
                         };
-                        AssetUpdateScript.UpdateProgress(UpdateAssetMsgType.UpdateMsgBox, mJsonData.Tips, 0, exitDLg, exitApp);
+                        AssetUpdateScript.UpdateProgress(UpdateAssetMsgType.UpdateMsgBox, jsonData.Tips, 0, exitDLg, exitApp);
                     }
                     else
                     {

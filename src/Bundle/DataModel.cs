@@ -28,12 +28,12 @@ namespace Bundle
             set
             {
                 mDependDataGroup = new List<string>();
-                string[] t = value.Split('#');
-                for (int i = 0; i < t.Length; i++)
+                string[] dependNames = value.Split('#');
+                for (int i = 0; i < dependNames.Length; i++)
                 {
-                    if (!string.IsNullOrEmpty(t[i]))
+                    if (!string.IsNullOrEmpty(dependNames[i]))
                     {
-                        mDependDataGroup.Add(t[i]);
+                        mDependDataGroup.Add(dependNames[i]);
                     }
                 }
             }

@@ -6,7 +6,7 @@ namespace Bundle
 {
     public class DownLoadTextWWWFile
     {
-        private string tempUrl;
+        private string mUrl;
 
         private DownLoadTxtFileCallBack mFinishCallBack;
 
@@ -16,7 +16,7 @@ namespace Bundle
 
         public DownLoadTextWWWFile(string url, DownLoadTxtFileCallBack callBack, DownLoadBundleFileProgressCallBack progressCallBack)
         {
-            tempUrl = url;
+            mUrl = url;
             mFinishCallBack = callBack;
             mFileProgress = progressCallBack;
 
@@ -28,7 +28,7 @@ namespace Bundle
 
         private IEnumerator _DownLoadDate()
         {
-            using (mWWW = new WWW(tempUrl))
+            using (mWWW = new WWW(mUrl))
             {
                 //下载时间最长
                 float timeOut = BundleCommon.LoadGameResData().DownLoadDataTimeOut;
@@ -58,9 +58,9 @@ namespace Bundle
 
             bool hasFile = false;
             string fileStr = null;
-            if (File.Exists(tempUrl))
+            if (File.Exists(mUrl))
             {
-                fileStr = File.ReadAllText(tempUrl);
+                fileStr = File.ReadAllText(mUrl);
                 hasFile = true;
             }
 
