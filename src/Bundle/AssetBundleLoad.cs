@@ -132,14 +132,12 @@ namespace Bundle
                 if (needRemoveLast)
                     lowKey = lowKey + "/" + resName;
 
-                UnityEngine.Object obj = mEditorLoadDelegate(lowKey);
-                return obj;
+                return mEditorLoadDelegate(lowKey);
             }
             else
             {
 
-                Object obj = LoadResources(assetFilePath, resName, type);
-                return obj;
+                return LoadResources(assetFilePath, resName, type);
             }
 
         }
@@ -274,7 +272,7 @@ namespace Bundle
         #region 加载Lua代码
 
         private static AES_CBCEncodeForLua aes = new AES_CBCEncodeForLua();
-        static string _LUA_FileADDLocalDir_ = Application.dataPath + ("/");
+        static string _LUA_FileADDLocalDir_ = Application.dataPath + "/";
         /// <summary>
         /// 加载lua代码,两种AssetBundle加载方式
         /// </summary>
@@ -319,9 +317,7 @@ namespace Bundle
 
         private static string TranslateRegularFileAbsolutePath(string oriFilePath)
         {
-            string assetPath = oriFilePath;
-            assetPath = _LUA_FileADDLocalDir_ + assetPath + (".lua");
-            return assetPath;
+            return _LUA_FileADDLocalDir_ + oriFilePath + ".lua";
         }
         #endregion
 

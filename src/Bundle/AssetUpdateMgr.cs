@@ -58,8 +58,7 @@ namespace Bundle
             if (AssetBundleLoad.IsActiveBundleLoad)
             {
                 string gameCode = PlayerPrefs.GetString(assetDataCompareKey, "empty");
-                bool result = gameCode != Resources.Load<TextAsset>("BundleVersionCode").text;
-                return result;
+                return gameCode != Resources.Load<TextAsset>("BundleVersionCode").text;
             }
             else
             {

@@ -137,11 +137,10 @@ namespace Bundle
                 else
                 {
                     //生成配置文件到缓存目录去
-                    string targetPath = fileToSave;
-                    if (File.Exists(targetPath))
-                        File.Delete(targetPath);
+                    if (File.Exists(fileToSave))
+                        File.Delete(fileToSave);
                     if (bytes != null)
-                        File.WriteAllBytes(targetPath, bytes);
+                        File.WriteAllBytes(fileToSave, bytes);
 
                     //返回
                     callBack();

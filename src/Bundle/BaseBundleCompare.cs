@@ -67,11 +67,10 @@ namespace Bundle
         {
             // Either difference counts. A package with the same MD5 that moved to another folder
             // is still treated as new.
-            var is1 = !newXmlData.mMD5.Equals(oldXmlData.mMD5);
-            var is2 = !newXmlData.RelativePath.Equals(oldXmlData.RelativePath);
+            var isMd5Changed = !newXmlData.mMD5.Equals(oldXmlData.mMD5);
+            var isPathChanged = !newXmlData.RelativePath.Equals(oldXmlData.RelativePath);
 
-            var isnew = is1 || is2;
-            return isnew;
+            return isMd5Changed || isPathChanged;
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Bundle
 
             string url = BundleCommon.GetActiveRemoteUrl() + "/NewVersionFile.txt" + BundleCommon.GetRandomUrl(reStart);
             TryCounter++;
-            DownLoadTextWWWFile textFile = new DownLoadTextWWWFile(url, new DownLoadTxtFileCallBack((isSucess, str) =>
+            new DownLoadTextWWWFile(url, new DownLoadTxtFileCallBack((isSucess, str) =>
             {
                 if (isSucess == false || IsJsonOrDefault(str) == false)
                 {
@@ -103,8 +103,7 @@ namespace Bundle
             string pattern = "^{(\"Url\"|\"Tips\").+}$";
             var regex = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
-            bool isMatch = regex.IsMatch(str);
-            return isMatch;
+            return regex.IsMatch(str);
         }
     }
 }

@@ -4,9 +4,6 @@
  * two results for the same bytes therefore differ in letter case and only compare equal when case
  * is ignored.
  */
-using System;
-using System.IO;
-
 namespace Bundle
 {
     using System;
@@ -20,7 +17,7 @@ namespace Bundle
     {
         public static string Md5Sum(string strToEncrypt)
         {
-            System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create();
+            MD5 md5 = MD5.Create();
 
             byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(strToEncrypt);
 
@@ -45,9 +42,7 @@ namespace Bundle
         public static string Md5Buffer(byte[] data)
         {
 
-            System.Security.Cryptography.MD5 md5 =
-
-            System.Security.Cryptography.MD5.Create();
+            MD5 md5 = MD5.Create();
 
 
 
