@@ -61,7 +61,7 @@ public static class TestData
         encoder.Dispose();
         using (FileStream output = File.Create(file))
         {
-            output.Write(encoder.Properties, 0, 5);
+            output.Write(encoder.Properties, 0, encoder.Properties.Length);
             output.Write(BitConverter.GetBytes(endMarker ? -1L : data.Length), 0, 8);
             packed.WriteTo(output);
         }

@@ -181,7 +181,7 @@ namespace Bundle
         private string LoadUIWithDynamicLoad(string res)
         {
             //解决实际路径与相对路径问题
-            string reliRes = res;
+            string realRes = res;
 
             BundleDataConfig config = null;
 
@@ -189,9 +189,9 @@ namespace Bundle
             string key = "_" + res.Replace("/", "_") + ".package";
             if (mBundleDataConfigDic.TryGetValue(key, out config))
             {
-                reliRes = config.RelativePath.Replace("_compress", "").Substring(1);
+                realRes = config.RelativePath.Replace("_compress", "").Substring(1);
             }
-            return reliRes;
+            return realRes;
         }
 
         /// <summary>

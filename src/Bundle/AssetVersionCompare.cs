@@ -147,7 +147,7 @@ namespace Bundle
                 }
             };
 
-            DownLoadCompressSeverConfig(url, tipStr, downLoadFinish);
+            DownLoadCompressServerConfig(url, tipStr, downLoadFinish);
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace Bundle
         /// <param name="url"></param>
         /// <param name="tipStr"></param>
         /// <param name="finishCallBack"></param>
-        private void DownLoadCompressSeverConfig(string url, string tipStr, GetCompressConfigCallBack finishCallBack)
+        private void DownLoadCompressServerConfig(string url, string tipStr, GetCompressConfigCallBack finishCallBack)
         {
             DownLoadBytesFileCallBack versionCallBack = delegate (bool sucess, byte[] callbackbytes)
              {
